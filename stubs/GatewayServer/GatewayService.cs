@@ -4,8 +4,8 @@
 // numbers or byte[], so the answers there are such values.
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using System.Collections.ObjectModel;
+using System.Linq;
 using System.ServiceModel;
 using System.ServiceModel.Channels;
 using System.ServiceModel.Description;
@@ -177,7 +177,8 @@ namespace GatewayServer
 
     /// <summary>
     /// Mono sends a fault without RelatesTo, so a session client never matches it to its request.
-    /// This builds the fault with the error's text and relates it to the request.
+    /// This builds the fault with the error's text and relates it to the request (there is none
+    /// when Mono calls it for an error outside an operation).
     /// </summary>
     class FaultReplies : IServiceBehavior, IErrorHandler
     {
@@ -191,7 +192,7 @@ namespace GatewayServer
         {
             fault = Message.CreateMessage(version, MessageFault.CreateFault(new FaultCode("Receiver", "http://www.w3.org/2003/05/soap-envelope"), error.Message),
                 "http://www.w3.org/2005/08/addressing/soap/fault");
-            fault.Headers.RelatesTo = OperationContext.Current.IncomingMessageHeaders.MessageId;
+            fault.Headers.RelatesTo = OperationContext.Current?.IncomingMessageHeaders.MessageId;
         }
 
         public bool HandleError(Exception error) { return false; }
