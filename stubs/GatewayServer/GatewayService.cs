@@ -58,14 +58,16 @@ namespace GatewayServer
             }
         }
 
-        void Add(string provider, object record)
+        int Add(string provider, object record)
         {
             CheckLogin();
             lock (Providers)
             {
-                if (!Providers.ContainsKey(provider))
-                    Providers[provider] = new List<string>();
-                Providers[provider].Add(Text(record));
+                List<string> records;
+                if (!Providers.TryGetValue(provider, out records))
+                    Providers[provider] = records = new List<string>();
+                records.Add(Text(record));
+                return records.Count;
             }
         }
 
@@ -124,8 +126,7 @@ namespace GatewayServer
 
         public void AS_Execute(string ProviderName, string CommandText, ref object Params, ref object OwnerData)
         {
-            Add(ProviderName, CommandText);
-            OwnerData = Records(ProviderName).Count;
+            OwnerData = Add(ProviderName, CommandText);
         }
 
         public int Generic(object[] pDataIN, out object[] pDataOUT)
