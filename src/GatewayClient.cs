@@ -76,6 +76,8 @@ namespace RemoteGateway
         {
             g_valueA = valueA;
             g_valueB = valueB;        
+            if (com != null)
+                ((IClientChannel)com).Abort();
             com = (new ServiceWrapper<IGatewayService>(valueA, valueB)).Channel as IGatewayService;                           
         }
 
@@ -112,13 +114,10 @@ namespace RemoteGateway
                     return DBNull.Value;
                 return rst;
             }
-            catch (TimeoutException)
+            catch (TimeoutException ex)
             {
-                InicializaServer();
-                object rst = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                if (rst == null)
-                    return DBNull.Value;
-                return rst;
+                // The server may have applied the delta already, so it is not sent again.
+                throw new COMException(ex.GetType().FullName + Message);
             }
             catch (Exception ex)
             {
@@ -559,14 +558,10 @@ namespace RemoteGateway
                 pDataOUT = oArr;
                 return rst;
             }
-            catch (TimeoutException)
+            catch (TimeoutException ex)
             {
-                InicializaServer();
-                object[] arr = (object[])pDataIN;
-                object[] oArr;
-                int rst = com.EjecutarSQL(arr, out oArr, out pStError);
-                pDataOUT = oArr;
-                return rst;
+                // The server may have run the statement already, so it is not run again.
+                throw new COMException(ex.GetType().FullName + "  " + Message);
             }
             catch (Exception ex)
             {
@@ -576,7 +571,7 @@ namespace RemoteGateway
 
         /// <summary>
         /// A faulted WCF channel throws on Close, so it has to be aborted instead. This only covers
-        /// the current channel; channels replaced by Set_Appserver are not touched here.
+        /// the current channel; channels replaced by Set_Appserver are aborted there.
         /// </summary>
         public void Dispose()
         {                        

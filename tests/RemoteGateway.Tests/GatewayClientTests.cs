@@ -1,5 +1,7 @@
 using System;
+using System.Reflection;
 using System.Runtime.InteropServices;
+using System.ServiceModel;
 using Xunit;
 
 namespace RemoteGateway.Tests
@@ -30,6 +32,10 @@ namespace RemoteGateway.Tests
             object ownerData = "";
             return client.AS_GetRecords(provider, -1, out recsOut, 0, null, ref param, ref ownerData);
         }
+
+        // A zero timeout on the client's channel, so that each call times out on the client.
+        static void TimeOutCalls(GatewayClient client) =>
+            ((IContextChannel)typeof(GatewayClient).GetField("com", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(client)).OperationTimeout = TimeSpan.Zero;
 
         [Fact]
         public void LogsIn()
@@ -167,6 +173,19 @@ namespace RemoteGateway.Tests
             own.Restart();
 
             Assert.Contains(LogInAgain, Assert.Throws<COMException>(() => client.Generic(DBNull.Value, out _)).Message);
+        }
+
+        [Fact]
+        public void ATimedOutWriteIsNotRetriedButAsksToLogInAgain()
+        {
+            using var own = new GatewayServerProcess();
+            var client = Connect(own.Port);
+            var sqlClient = Connect(own.Port);
+            TimeOutCalls(client);
+            TimeOutCalls(sqlClient);
+
+            Assert.Contains(LogInAgain, Assert.Throws<COMException>(() => Apply(client, "Timeout", "once")).Message);
+            Assert.Contains(LogInAgain, Assert.Throws<COMException>(() => sqlClient.EjecutarSQL(new object[] { "select 1" }, out _, out _)).Message);
         }
 
         [Fact]
