@@ -78,7 +78,7 @@ namespace RemoteGateway
             g_valueB = valueB;        
             if (com != null)
                 ((IClientChannel)com).Abort();
-            com = (new ServiceWrapper<IGatewayService>(valueA, valueB)).Channel as IGatewayService;                           
+            com = new ServiceWrapper<IGatewayService>(valueA, valueB).Channel;
         }
 
         private void OnChannelFaulted(object sender, EventArgs e)
@@ -143,9 +143,7 @@ namespace RemoteGateway
             }
             object[] arr;
 
-            // The DBNull test is redundant after the replacement above, but it documents that only
-            // real arrays are passed through unchanged.
-            if ((Params is object[]) && !(Params is DBNull))
+            if (Params is object[])
                 arr = (object[])Params;
             else
             {
@@ -489,8 +487,7 @@ namespace RemoteGateway
             try
             {
                 object[] arr = (object[])pDataIN;
-                int result = com.GenerarRMT(arr);
-                return result;
+                return com.GenerarRMT(arr);
             }
             catch (FaultException ex)
             {
