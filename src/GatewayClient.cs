@@ -51,8 +51,8 @@ namespace RemoteGateway
         /// The endpoint values and the last login input are kept so that InicializaServer can
         /// rebuild the channel and log in again without the caller's help.
         /// </summary>
-        private string g_valueA;
-        private string g_valueB;
+        private string g_host;
+        private string g_port;
 
         public GatewayClient(){}
 
@@ -64,7 +64,7 @@ namespace RemoteGateway
         /// </summary>
         private void InicializaServer()
         {
-            Set_Appserver(g_valueA, g_valueB); 
+            Set_Appserver(g_host, g_port); 
             if (ProgramLogin(g_data_in,out g_data_out, out g_Txterror) == 1)
                   throw new COMException(g_Txterror);
         }
@@ -74,8 +74,8 @@ namespace RemoteGateway
         /// </summary>
         public void Set_Appserver(string valueA, string valueB)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;        
+            g_host = valueA;
+            g_port = valueB;        
             if (com != null)
                 ((IClientChannel)com).Abort();
             com = new ServiceWrapper<IGatewayService>(valueA, valueB).Channel;
