@@ -43,7 +43,7 @@ namespace RemoteGateway
         /// drops without a retry. The COM caller sees a message asking the user to log in again,
         /// not the WCF detail.
         /// </summary>
-        private string Message = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
+        private string LogInAgainMessage = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
         private object g_data_in;
         private object g_data_out;
         private string g_Txterror;
@@ -117,7 +117,7 @@ namespace RemoteGateway
             catch (TimeoutException ex)
             {
                 // The server may have applied the delta already, so it is not sent again.
-                throw new COMException(ex.GetType().FullName + Message);
+                throw new COMException(ex.GetType().FullName + LogInAgainMessage);
             }
             catch (Exception ex)
             {
@@ -214,7 +214,7 @@ namespace RemoteGateway
             }
             catch (TimeoutException ex)
             {
-                throw new COMException(ex.GetType().FullName + Message);
+                throw new COMException(ex.GetType().FullName + LogInAgainMessage);
             }
             catch (Exception ex)
             {
@@ -239,7 +239,7 @@ namespace RemoteGateway
             }
             catch (TimeoutException ex)
             {
-                throw new COMException(ex.GetType().FullName + Message);
+                throw new COMException(ex.GetType().FullName + LogInAgainMessage);
             }
             catch (Exception ex)
             {
@@ -264,7 +264,7 @@ namespace RemoteGateway
             }
             catch (TimeoutException ex)
             {
-                throw new COMException(ex.GetType().FullName + Message);
+                throw new COMException(ex.GetType().FullName + LogInAgainMessage);
             }
             catch (Exception ex)
             {
@@ -289,7 +289,7 @@ namespace RemoteGateway
             }
             catch (TimeoutException ex)
             {
-                throw new COMException(ex.GetType().FullName + Message);
+                throw new COMException(ex.GetType().FullName + LogInAgainMessage);
             }
             catch (Exception ex)
             {
@@ -317,7 +317,7 @@ namespace RemoteGateway
             }
             catch (TimeoutException ex)
             {
-                throw new COMException(ex.GetType().FullName + Message);
+                throw new COMException(ex.GetType().FullName + LogInAgainMessage);
             }
             catch (Exception ex)
             {
@@ -392,11 +392,11 @@ namespace RemoteGateway
             }
             catch( CommunicationException ex )
             {
-                throw new COMException(ex.GetType().FullName + Message);
+                throw new COMException(ex.GetType().FullName + LogInAgainMessage);
             }
             catch (TimeoutException ex)
             {
-                throw new COMException(ex.GetType().FullName + Message);
+                throw new COMException(ex.GetType().FullName + LogInAgainMessage);
             }
             catch (Exception ex)
             {
@@ -418,11 +418,11 @@ namespace RemoteGateway
             {
                 // From here on, the messages put two spaces between the type name and the text.
                 // The earlier methods join them with no separator.
-                throw new COMException(ex.GetType().FullName + "  " + Message);
+                throw new COMException(ex.GetType().FullName + "  " + LogInAgainMessage);
             }
             catch (TimeoutException ex)
             {
-                throw new COMException(ex.GetType().FullName + "  " + Message);
+                throw new COMException(ex.GetType().FullName + "  " + LogInAgainMessage);
             }
             catch (Exception ex)
             {
@@ -442,11 +442,11 @@ namespace RemoteGateway
             }
             catch (CommunicationException ex)
             {
-                throw new COMException(ex.GetType().FullName + "  " + Message);
+                throw new COMException(ex.GetType().FullName + "  " + LogInAgainMessage);
             }
             catch (TimeoutException ex)
             {
-                throw new COMException(ex.GetType().FullName + "  " + Message);
+                throw new COMException(ex.GetType().FullName + "  " + LogInAgainMessage);
             }
             catch (Exception ex)
             {
@@ -470,11 +470,11 @@ namespace RemoteGateway
             }
             catch (CommunicationException ex)
             {
-                throw new COMException(ex.GetType().FullName + "  " + Message);
+                throw new COMException(ex.GetType().FullName + "  " + LogInAgainMessage);
             }
             catch (TimeoutException ex)
             {
-                throw new COMException(ex.GetType().FullName + "  " + Message);
+                throw new COMException(ex.GetType().FullName + "  " + LogInAgainMessage);
             }
             catch (Exception ex)
             {
@@ -495,11 +495,11 @@ namespace RemoteGateway
             }
             catch (CommunicationException ex)
             {
-                throw new COMException(ex.GetType().FullName + "  " + Message);
+                throw new COMException(ex.GetType().FullName + "  " + LogInAgainMessage);
             }
             catch (TimeoutException ex)
             {
-                throw new COMException(ex.GetType().FullName + "  " + Message);
+                throw new COMException(ex.GetType().FullName + "  " + LogInAgainMessage);
             }
             catch (Exception ex)
             {
@@ -520,11 +520,11 @@ namespace RemoteGateway
             }
             catch (CommunicationException ex)
             {
-                throw new COMException(ex.GetType().FullName + "  " + Message);
+                throw new COMException(ex.GetType().FullName + "  " + LogInAgainMessage);
             }
             catch (TimeoutException ex)
             {
-                throw new COMException(ex.GetType().FullName + "  " + Message);
+                throw new COMException(ex.GetType().FullName + "  " + LogInAgainMessage);
             }
             catch (Exception ex)
             {
@@ -558,7 +558,7 @@ namespace RemoteGateway
             catch (TimeoutException ex)
             {
                 // The server may have run the statement already, so it is not run again.
-                throw new COMException(ex.GetType().FullName + "  " + Message);
+                throw new COMException(ex.GetType().FullName + "  " + LogInAgainMessage);
             }
             catch (Exception ex)
             {
